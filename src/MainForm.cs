@@ -414,11 +414,11 @@ namespace PluginInstallerWinForms
                     // CSXS.0 to CSXS.3 are never changed; any other key starting with "CSXS." is
                     // opened for writing.
                     if (adobeSubKeyName != null && 
-                        adobeSubKeyName.StartsWith("CSXS.") &&
-                        adobeSubKeyName != "CSXS.3" &&
-                        adobeSubKeyName != "CSXS.2" &&
-                        adobeSubKeyName != "CSXS.1" &&
-                        adobeSubKeyName != "CSXS.0")
+                        adobeSubKeyName.StartsWith("CSXS.", StringComparison.OrdinalIgnoreCase) &&
+                        !adobeSubKeyName.Equals("CSXS.3", StringComparison.OrdinalIgnoreCase) &&
+                        !adobeSubKeyName.Equals("CSXS.2", StringComparison.OrdinalIgnoreCase) &&
+                        !adobeSubKeyName.Equals("CSXS.1", StringComparison.OrdinalIgnoreCase) &&
+                        !adobeSubKeyName.Equals("CSXS.0", StringComparison.OrdinalIgnoreCase))
                     {
                         using (RegistryKey csxsKey = adobeKey.OpenSubKey(adobeSubKeyName, true))
                         {
@@ -1236,7 +1236,7 @@ namespace PluginInstallerWinForms
             // Two ways to find a path: a value whose name equals GetValueFromSubKey (any case) in
             // any key, or the default value of a key whose name ends with "\" + that name. Any
             // other key is searched recursively through all its subkeys.
-            if (subkey.Name.EndsWith(@"\" + searchInRegistry.GetValueFromSubKey))
+            if (subkey.Name.EndsWith(@"\" + searchInRegistry.GetValueFromSubKey, StringComparison.OrdinalIgnoreCase))
             {
                 var valueNames2 = subkey.GetValueNames();
                 if (valueNames2 == null)
@@ -1252,7 +1252,7 @@ namespace PluginInstallerWinForms
                     return;
                 }
 
-                var kind = subkey.GetValueKind(null);
+                var kind = subkey.GetValueKind(string.Empty);
                 if (kind != RegistryValueKind.String)
                 {
                     Log($"FindAllApplicationPaths - kind != RegistryValueKind.String - subkey.Name: {subkey.Name}");
