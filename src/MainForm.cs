@@ -1234,7 +1234,7 @@ namespace PluginInstallerWinForms
             }
 
             // Two ways to find a path: a value whose name equals GetValueFromSubKey (any case) in
-            // any key, or the default value of a key whose name ends with "\" + that name. Any
+            // any key, or the default value of a key whose name ends with "\" + that name (any case). Any
             // other key is searched recursively through all its subkeys.
             if (subkey.Name.EndsWith(@"\" + searchInRegistry.GetValueFromSubKey, StringComparison.OrdinalIgnoreCase))
             {
