@@ -22,7 +22,7 @@ namespace PluginInstallerWinForms.Tests
                 {
                     if (click == 2)
                     {
-                        keptWhileHeld = File.Exists(held) && Directory.Exists(leftover) && Directory.Exists(Harness.Extensions) == false;
+                        keptWhileHeld = File.Exists(held) && Directory.Exists(leftover) && !Directory.Exists(Harness.Extensions);
                         lockStream.Dispose();
                     }
                 });
