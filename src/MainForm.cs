@@ -1047,8 +1047,9 @@ namespace PluginInstallerWinForms
                 }
             };
             process.Start();
-            process.WaitForExit();
+            // Read before waiting: a long listing would otherwise fill the pipe and block both.
             string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
 
             Log("CheckBlockingProcess - handle.exe result - start.");
             Log(output);
@@ -1061,12 +1062,37 @@ namespace PluginInstallerWinForms
             var blockingProcessesNames = new List<string>();
             foreach (Match match in Regex.Matches(output, pidRegex))
             {
-                var blockingProcess = Process.GetProcessById(int.Parse(match.Value));
+                Process blockingProcess;
+                string blockingProcessName;
+                try
+                {
+                    blockingProcess = Process.GetProcessById(int.Parse(match.Value));
+                    blockingProcessName = blockingProcess.ProcessName;
+                }
+                catch (ArgumentException)
+                {
+                    // The holder has exited since handle.exe listed it, so it holds nothing now.
+                    continue;
+                }
+                catch (InvalidOperationException)
+                {
+                    continue;
+                }
 
-                string blockingProcessName = blockingProcess.ProcessName;
                 // Prefers the executable's file description over the bare process name. Names are
-                // de-duplicated, so several handles held by one program list it once.
-                string blockingProcessFileDescription = blockingProcess.MainModule?.FileVersionInfo?.FileDescription?.Trim();
+                // de-duplicated, so several handles held by one program list it once. A protected
+                // process, or one of the other bitness, hides its modules and keeps its name.
+                string blockingProcessFileDescription = null;
+                try
+                {
+                    blockingProcessFileDescription = blockingProcess.MainModule?.FileVersionInfo?.FileDescription?.Trim();
+                }
+                catch (Win32Exception)
+                {
+                }
+                catch (InvalidOperationException)
+                {
+                }
                 if (!string.IsNullOrEmpty(blockingProcessFileDescription))
                 {
                     blockingProcessName = blockingProcessFileDescription;

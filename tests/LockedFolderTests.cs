@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -13,9 +14,11 @@ namespace PluginInstallerWinForms.Tests
             {
                 var host = Harness.Host(Path.Combine(Harness.ProgramFiles, "Adobe/Adobe Photoshop 2024"));
                 var plugin = Directory.CreateDirectory(Path.Combine(host, "Plug-ins/SamplePanel")).FullName;
-                var held = Path.Combine(plugin, "held.txt");
+                // A long name held by many handles gives handle.exe more output than a pipe holds.
+                var held = Path.Combine(plugin, new string('h', 200) + ".txt");
+                File.WriteAllText(held, "held");
                 var leftover = Directory.CreateDirectory(Path.Combine(Harness.AppData, "SamplePanel")).FullName;
-                var lockStream = new FileStream(held, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
+                var lockStreams = Enumerable.Range(0, 300).Select(i => File.Open(held, FileMode.Open, FileAccess.Read, FileShare.Read)).ToList();
                 bool keptWhileHeld = false;
 
                 var log = harness.Run(clicks: 2, beforeClick: click =>
@@ -23,7 +26,7 @@ namespace PluginInstallerWinForms.Tests
                     if (click == 2)
                     {
                         keptWhileHeld = File.Exists(held) && Directory.Exists(leftover) && !Directory.Exists(Harness.Extensions);
-                        lockStream.Dispose();
+                        lockStreams.ForEach(stream => stream.Dispose());
                     }
                 });
 
