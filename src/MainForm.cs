@@ -359,23 +359,20 @@ namespace PluginInstallerWinForms
 
         private bool IsWintabAvailable()
         {
-            IntPtr cchWinText = IntPtr.Zero;
-            uint wintabAvailable = 0;
-            bool IsWintabAvailable2 = false;
+            bool isWintabAvailable = false;
             try
             {
                 // A nonzero return is taken as available. Any exception counts as unavailable and
                 // is only logged.
-                wintabAvailable = CWintabFuncs.WTInfoA(0, 0, cchWinText);
-                IsWintabAvailable2 = wintabAvailable != 0;
+                isWintabAvailable = CWintabFuncs.WTInfoA(0, 0, IntPtr.Zero) != 0;
             }
             catch (Exception ex)
             {
                 Log("IsWintabAvailable FAILED: " + ex.ToString());
             }
 
-            Log("IsWintabAvailable: status" + IsWintabAvailable2);
-            return IsWintabAvailable2;
+            Log("IsWintabAvailable: status" + isWintabAvailable);
+            return isWintabAvailable;
         }
 
         private static void PleaseRunWithAdministratorRightMsg(Exception ex = null)
