@@ -552,10 +552,10 @@ namespace PluginInstallerWinForms
         {
             Log($"GetHandleExeFilePath - start - tmpDirInfoFullName: {tmpDirInfoFullName}.");
             string handleExeFilePath;
-            var srcZipResourceName = "PluginInstallerWinForms.handle.exe";
+            var handleExeResourceName = "PluginInstallerWinForms.handle.exe";
             // Written anew each time a locked folder is examined; File.Create truncates any
             // earlier copy.
-            using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(srcZipResourceName))
+            using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(handleExeResourceName))
             {
                 handleExeFilePath = Path.Combine(tmpDirInfoFullName, "handle.exe");
 
@@ -796,13 +796,13 @@ namespace PluginInstallerWinForms
 
                     try
                     {
-                        var deleteInDirsPart = IOHelper.DirectoryGetFiles(deleteInDir, partToSearch);
+                        var deleteInFiles = IOHelper.DirectoryGetFiles(deleteInDir, partToSearch);
 
-                        foreach (var deleteInDirPart in deleteInDirsPart)
+                        foreach (var deleteInFile in deleteInFiles)
                         {
                             try
                             {
-                                File.Delete(deleteInDirPart);
+                                File.Delete(deleteInFile);
                             }
                             catch
                             {
@@ -1245,11 +1245,11 @@ namespace PluginInstallerWinForms
             var valueNames = subkey.GetValueNames();
             if (valueNames != null)
             {
-                string getValueFromSubKeySucceed = valueNames.Where(n => n != null && n.Equals(searchInRegistry.GetValueFromSubKey, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
-                if (getValueFromSubKeySucceed != null)
+                string matchingValueName = valueNames.Where(n => n != null && n.Equals(searchInRegistry.GetValueFromSubKey, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+                if (matchingValueName != null)
                 {
-                    string applicationPath = subkey.GetValue(getValueFromSubKeySucceed) as string;
-                    if (subkey.GetValueKind(getValueFromSubKeySucceed) == RegistryValueKind.String && !string.IsNullOrWhiteSpace(applicationPath))
+                    string applicationPath = subkey.GetValue(matchingValueName) as string;
+                    if (subkey.GetValueKind(matchingValueName) == RegistryValueKind.String && !string.IsNullOrWhiteSpace(applicationPath))
                     {
                         CheckAndAddApplicationPath(applicationPaths, applicationPath);
                     }
@@ -1473,15 +1473,15 @@ namespace PluginInstallerWinForms
 
         private static string ReplaceIfNotExists(string folder, string from, string to)
         {
-            int commonProgramFilesIndex = folder.IndexOf(from, StringComparison.InvariantCultureIgnoreCase);
-            if (commonProgramFilesIndex > -1)
+            int fromIndex = folder.IndexOf(from, StringComparison.InvariantCultureIgnoreCase);
+            if (fromIndex > -1)
             {
-                var cpfValue = Environment.GetEnvironmentVariable(from.Replace("%", string.Empty));
-                if (cpfValue == null)
+                var fromValue = Environment.GetEnvironmentVariable(from.Replace("%", string.Empty));
+                if (fromValue == null)
                 {
                     // string.Replace is case-sensitive, so it is given the text exactly as found
                     // by the case-insensitive IndexOf.
-                    var value = folder.Substring(commonProgramFilesIndex, from.Length);
+                    var value = folder.Substring(fromIndex, from.Length);
                     folder = folder.Replace(value, to);
                 }
             }
@@ -1514,10 +1514,10 @@ namespace PluginInstallerWinForms
             var processesNames = GetRunningProcesses();
             if (processesNames.Any())
             {
-                var messageByPNames = string.Join(", ", processesNames.ToArray());
-                var messageByPName = "Please restart " + messageByPNames + " to load the plugin on next launch.";
+                var joinedProcessesNames = string.Join(", ", processesNames.ToArray());
+                var messageByPName = "Please restart " + joinedProcessesNames + " to load the plugin on next launch.";
                 Log("backgroundWorker_RunWorkerCompleted - " + messageByPName);
-                MessageBox.Show(messageByPName, "Please restart " + messageByPNames, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(messageByPName, "Please restart " + joinedProcessesNames, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 Close();
                 return;
             }
@@ -1635,10 +1635,10 @@ namespace PluginInstallerWinForms
         /// </summary>
         private void ProgressChanged(ProgressChangedEventArgs e)
         {
-            var us = (ProgressState)e.UserState;
+            var progressState = (ProgressState)e.UserState;
 
-            Log("ProgressChanged - progressState.ProgresStep: " + us.ProgresStep);
-            if (us.ProgresStep == ProgresStep.Copy)
+            Log("ProgressChanged - progressState.ProgresStep: " + progressState.ProgresStep);
+            if (progressState.ProgresStep == ProgresStep.Copy)
             {
                 if (lblMsg.Text.StartsWith("Search"))
                 {
@@ -1651,7 +1651,7 @@ namespace PluginInstallerWinForms
                     ProgressStateInt = 2;  // co najwyżej 3
                 }
             }
-            else if (us.ProgresStep == ProgresStep.Completed)
+            else if (progressState.ProgresStep == ProgresStep.Completed)
             {
                 ProgressStateInt = 3;
             }
