@@ -1158,11 +1158,10 @@ namespace PluginInstallerWinForms
 
             // Both ';' and ',' separate folders and empty items are dropped. An empty setting
             // leaves only the roots found in the registry.
-            var foldersForPluginInstalation = SearchFileInFoldersSemicolonSeparated.Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            var fileNamesToSearch = FileNamesToSearch;
+            var foldersToSearch = SearchFileInFoldersSemicolonSeparated.Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             var foundedPath = new List<FileNameToSearchAndDirPair>();
 
-            foldersForPluginInstalation = ExpandEnvironmentVariables(foldersForPluginInstalation);
+            foldersToSearch = ExpandEnvironmentVariables(foldersToSearch);
 
             foreach (var searchInRegistry in SearchInRegistries)
             {
@@ -1172,12 +1171,12 @@ namespace PluginInstallerWinForms
                 {
                     if (subkey != null)
                     {
-                        FindAllApplicationPaths(subkey, foldersForPluginInstalation, searchInRegistry);
+                        FindAllApplicationPaths(subkey, foldersToSearch, searchInRegistry);
                     }
                 }
             }
 
-            foreach (var folder in foldersForPluginInstalation)
+            foreach (var folder in foldersToSearch)
             {
                 Log($"GetFoldersForPluginInstalation - folder: {folder}");
                 if (!IOHelper.DirectoryExists(folder))
@@ -1186,7 +1185,7 @@ namespace PluginInstallerWinForms
                     continue;
                 }
 
-                foreach (var fileNameToSearch in fileNamesToSearch.Select(fnts => fnts.FileName))
+                foreach (var fileNameToSearch in FileNamesToSearch.Select(fnts => fnts.FileName))
                 {
                     Log($"GetFoldersForPluginInstalation - fileNameToSearch: {fileNameToSearch}.");
                     var foundedFullNames = GetFoundedFullNames(folder, fileNameToSearch, 1);
@@ -1200,7 +1199,7 @@ namespace PluginInstallerWinForms
                         // directory can receive several archives.
                         if (!foundedPath.Select(x => x.Directory).Contains(foundedDirectory))
                         {
-                            foreach (var fileNameToSearchPair in fileNamesToSearch)
+                            foreach (var fileNameToSearchPair in FileNamesToSearch)
                             {
                                 if (fileNameToSearchPair.FileName == fileNameToSearch)
                                 {
