@@ -974,11 +974,11 @@ namespace PluginInstallerWinForms
             return result;
         }
 
-        private static void DeleteAndCreateDirectory(string srcFolderPath, bool doNotDeleteFolder, string tmpDirFullName)
+        private static void DeleteAndCreateDirectory(string folderPath, bool doNotDeleteFolder, string tmpDirFullName)
         {
-            Log($"DeleteAndCreateDirectory - srcFolderPath: {srcFolderPath}, doNotDeleteFolder: {doNotDeleteFolder}, tmpDirFullName: {tmpDirFullName}.");
+            Log($"DeleteAndCreateDirectory - folderPath: {folderPath}, doNotDeleteFolder: {doNotDeleteFolder}, tmpDirFullName: {tmpDirFullName}.");
 
-            if (IOHelper.DirectoryExists(srcFolderPath))
+            if (IOHelper.DirectoryExists(folderPath))
             {
                 // With DoNotDeleteFolder set, an existing folder keeps its contents and the
                 // archive is extracted over it.
@@ -986,50 +986,50 @@ namespace PluginInstallerWinForms
                 {
                     try
                     {
-                        IOHelper.DirectoryDelete(srcFolderPath);
+                        IOHelper.DirectoryDelete(folderPath);
                     }
                     catch (Exception ex)
                     {
                         Log("DeleteAndCreateDirectory - exception occured: " + ex.ToString());
                         // CheckBlockingProcess always throws when isCheck is false. Because of
                         // that, the CreateDirectory below runs only after a successful delete.
-                        CheckBlockingProcess(srcFolderPath, tmpDirFullName, false);
+                        CheckBlockingProcess(folderPath, tmpDirFullName, false);
                     }
-                    IOHelper.DirectoryCreateDirectory(srcFolderPath);
+                    IOHelper.DirectoryCreateDirectory(folderPath);
                 }
             }
             else
             {
-                IOHelper.DirectoryCreateDirectory(srcFolderPath);
+                IOHelper.DirectoryCreateDirectory(folderPath);
             }
         }
 
-        private static void DeleteAndCreateDirectoryCheck(string srcFolderPath, bool doNotDeleteFolder, string tmpDirFullName)
+        private static void DeleteAndCreateDirectoryCheck(string folderPath, bool doNotDeleteFolder, string tmpDirFullName)
         {
-            Log($"DeleteAndCreateDirectoryCheck - srcFolderPath: {srcFolderPath}, doNotDeleteFolder: {doNotDeleteFolder}, tmpDirFullName: {tmpDirFullName}.");
+            Log($"DeleteAndCreateDirectoryCheck - folderPath: {folderPath}, doNotDeleteFolder: {doNotDeleteFolder}, tmpDirFullName: {tmpDirFullName}.");
 
             // Only probes write access and names holders; nothing is created or deleted here.
-            if (IOHelper.DirectoryExists(srcFolderPath) && !doNotDeleteFolder)
+            if (IOHelper.DirectoryExists(folderPath) && !doNotDeleteFolder)
             {
-                if (!IOHelper.CheckIsItPossibleToWriteToAllFiles(srcFolderPath))
+                if (!IOHelper.CheckIsItPossibleToWriteToAllFiles(folderPath))
                 {
-                    CheckBlockingProcess(srcFolderPath, tmpDirFullName, true);
+                    CheckBlockingProcess(folderPath, tmpDirFullName, true);
                 }
             }
         }
 
-        private static void CheckBlockingProcess(string appDataFolderToDeleteExpanded, string tmpDirFullName, bool isCheck)
+        private static void CheckBlockingProcess(string folderPath, string tmpDirFullName, bool isCheck)
         {
-            Log($"CheckBlockingProcess - start - appDataFolderToDeleteExpanded: {appDataFolderToDeleteExpanded}, tmpDirFullName: {tmpDirFullName}.");
+            Log($"CheckBlockingProcess - start - folderPath: {folderPath}, tmpDirFullName: {tmpDirFullName}.");
 
             var handleExecutableFileFullName = GetHandleExeFilePath(tmpDirFullName);
 
             // A trailing backslash right before the closing quote would read as an escaped quote
             // in Windows command-line parsing, so it is dropped. For example, "C:\X\" is passed as
             // "C:\X".
-            if (appDataFolderToDeleteExpanded.EndsWith("\\"))
+            if (folderPath.EndsWith("\\"))
             {
-                appDataFolderToDeleteExpanded = appDataFolderToDeleteExpanded.Substring(0, appDataFolderToDeleteExpanded.Length - 1);
+                folderPath = folderPath.Substring(0, folderPath.Length - 1);
             }
 
             var process = new Process()
@@ -1037,7 +1037,7 @@ namespace PluginInstallerWinForms
                 StartInfo =
                 {
                     FileName = handleExecutableFileFullName,
-                    Arguments = "\"" + appDataFolderToDeleteExpanded + "\" /accepteula",
+                    Arguments = "\"" + folderPath + "\" /accepteula",
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
                     CreateNoWindow = true
@@ -1115,7 +1115,7 @@ namespace PluginInstallerWinForms
                 return;
             }
 
-            throw new KillProcessException { Path = appDataFolderToDeleteExpanded };
+            throw new KillProcessException { Path = folderPath };
         }
 
         private static void UnzipResourceToDirectory(string appDataFolderExpanded, string srcZipResourceName)
