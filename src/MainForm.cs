@@ -612,10 +612,9 @@ namespace PluginInstallerWinForms
 
             var dir = folderForPluginInstalation.Directory;
             // A directory that fails the version pattern is skipped silently, in both passes.
-            var r = IsCorrectVersionDesignator(folderForPluginInstalation.FileNameToSearch.VersionDesignator, dir);
-            if (!r)
+            if (!IsCorrectVersionDesignator(folderForPluginInstalation.FileNameToSearch.VersionDesignator, dir))
             {
-                Log(string.Format("InstallOneFolder - !IsCorrectVersionDesignator"));
+                Log("InstallOneFolder - !IsCorrectVersionDesignator");
                 return;
             }
 
@@ -636,7 +635,7 @@ namespace PluginInstallerWinForms
                 };
 
                 AppDataFolders.Add(appDataFolder);
-                Log(string.Format("InstallOneFolder - !string.IsNullOrEmpty(folderForPluginInstalation.FileNameToSearch.Path) - AppDataFolder created"));
+                Log("InstallOneFolder - !string.IsNullOrEmpty(folderForPluginInstalation.FileNameToSearch.Path) - AppDataFolder created");
                 return;
             }
             else if (!string.IsNullOrEmpty(folderForPluginInstalation.FileNameToSearch.PathCombine))
@@ -664,10 +663,9 @@ namespace PluginInstallerWinForms
             Log($"InstallOneFolderCheck - start tmpDirWithZips: {tmpDirWithZips}, tmpDirFullName: {tmpDirFullName}, folderForPluginInstalation: {folderForPluginInstalation}");
 
             var dir = folderForPluginInstalation.Directory;
-            var r = IsCorrectVersionDesignator(folderForPluginInstalation.FileNameToSearch.VersionDesignator, dir);
-            if (!r)
+            if (!IsCorrectVersionDesignator(folderForPluginInstalation.FileNameToSearch.VersionDesignator, dir))
             {
-                Log(string.Format("InstallOneFolderCheck - !IsCorrectVersionDesignator"));
+                Log("InstallOneFolderCheck - !IsCorrectVersionDesignator");
                 return;
             }
 
@@ -685,7 +683,7 @@ namespace PluginInstallerWinForms
                 };
 
                 AppDataFolders.Add(appDataFolder);
-                Log(string.Format("InstallOneFolderCheck - !string.IsNullOrEmpty(folderForPluginInstalation.FileNameToSearch.Path) - AppDataFolder created"));
+                Log("InstallOneFolderCheck - !string.IsNullOrEmpty(folderForPluginInstalation.FileNameToSearch.Path) - AppDataFolder created");
                 return;
             }
             else if (!string.IsNullOrEmpty(folderForPluginInstalation.FileNameToSearch.PathCombine))
@@ -928,9 +926,7 @@ namespace PluginInstallerWinForms
 
                 for (int i = 1; i < pathSplit.Length; i++)
                 {
-                    var pathCombineSplit = pathSplit[i];
-
-                    result = AsteriskInPathCombine(result, pathCombineSplit);
+                    result = AsteriskInPathCombine(result, pathSplit[i]);
                 }
 
                 Log($"AsteriskInPathCombine - end - result: {string.Join("|", result)}.");
