@@ -936,17 +936,17 @@ namespace PluginInstallerWinForms
             return new List<string> { path };
         }
 
-        private List<string> AsteriskInPathCombine(List<string> result, string pathCombineSplit)
+        private List<string> AsteriskInPathCombine(List<string> result, string pathSegment)
         {
             // Only segments containing * or ? are looked up on disk; literal segments are appended
             // whether or not they exist.
-            if (pathCombineSplit.Contains("*") || pathCombineSplit.Contains("?"))
+            if (pathSegment.Contains("*") || pathSegment.Contains("?"))
             {
                 var tmp = new List<string>();
 
                 foreach (var item in result)
                 {
-                    var dirs = IOHelper.DirectoryGetDirectories(pathCombineSplit, item);
+                    var dirs = IOHelper.DirectoryGetDirectories(pathSegment, item);
 
                     foreach (var dir in dirs)
                     {
@@ -962,7 +962,7 @@ namespace PluginInstallerWinForms
 
                 foreach (var item in result)
                 {
-                    tmp.Add(IOHelper.PathCombine(item, pathCombineSplit));
+                    tmp.Add(IOHelper.PathCombine(item, pathSegment));
                 }
 
                 result = tmp;
